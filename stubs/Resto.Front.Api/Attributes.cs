@@ -1,6 +1,6 @@
 /*
- * Stands in for the point-of-sale host's plugin API: the module whose licence the host checks
- * before it loads the plugin.
+ * Stands in for the point-of-sale host's plugin API: names the module whose licence the host checks
+ * before it loads the plugin. Only the host reads it, and that check is not rebuilt here.
  */
 using System;
 
@@ -11,8 +11,5 @@ public sealed class PluginLicenseModuleIdAttribute : Attribute
 {
 	public PluginLicenseModuleIdAttribute(int moduleId)
 	{
-		ModuleId = moduleId;
 	}
-
-	public int ModuleId { get; }
 }
