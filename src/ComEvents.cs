@@ -55,7 +55,7 @@ namespace Mirilor.IIKO.Plugin
 					foreach (var discountItem in order.Discounts)
 					{
 						PluginContext.Log.Info("Found discount: " + ((discountItem.DiscountType != null) ? discountItem.DiscountType.Name : "n/a"));
-						if (discountPaymentNames != null && discountPaymentNames.Contains(discountItem.DiscountType.Name))
+						if (discountPaymentNames != null && discountItem.DiscountType != null && discountPaymentNames.Contains(discountItem.DiscountType.Name))
 						{
 							hasDiscounts = true;
 						}
@@ -78,7 +78,7 @@ namespace Mirilor.IIKO.Plugin
 					double num4 = Convert.ToDouble(orderProductItem.Amount);
 					double num5 = Convert.ToDouble(orderProductItem.ResultSum);
 					string text4 = GenerateCategory(orderProductItem);
-					string name4 = (MirilorPluginConfig.Instance.WaitersAreSellers == 1) ? order.Waiter.Name : "";
+					string name4 = (MirilorPluginConfig.Instance.WaitersAreSellers == 1) ? order.Waiter?.Name : "";
 					if (enumerable2.Count > 0)
 					{
 						PluginContext.Log.Info("Total before modifiers: " + num5);
@@ -184,7 +184,7 @@ namespace Mirilor.IIKO.Plugin
 				{
 					string name2 = orderProductItem.Product.Name;
 					double num2 = Convert.ToDouble(orderProductItem.Amount);
-					double num3 = Convert.ToDouble(orderProductItem.Amount * orderProductItem.Price);
+					double num3 = Convert.ToDouble(orderProductItem.ResultSum + orderProductItem.AssignedModifiers.Where(modifier => !modifier.Deleted).Sum(modifier => modifier.ResultSum));
 					string text = GenerateCategory(orderProductItem);
 					PluginContext.Log.Info(string.Concat(new object[]
 					{

@@ -89,13 +89,19 @@ public class JobTests
 			new Payment { Type = "Cash", Sum = 100 },
 			new Payment { Sum = 0 }
 		});
-		List<string> cheque = Assert.Single(Pos.Run(new Host { TerminalsGroup = "Hall", Clients = { new Client { Id = card, CardNumber = "777" } } }, null, config =>
+		// A discount of no type is passed over, and an order with no waiter has no seller.
+		order.Discounts.Add(null);
+		Order unassigned = Pos.Order(OrderStatus.Closed, 10, Pos.Item("Tea", 1, 10));
+		List<List<string>> cheques = Pos.Run(new Host { TerminalsGroup = "Hall", Clients = { new Client { Id = card, CardNumber = "777" } } }, null, config =>
 		{
 			config.DiscountPaymentNames.Add("Bonus");
 			config.DeliveryTypeNames.Add("Courier");
 			config.WaitersAreSellers = 1;
 			config.IncludeModifiers = 1;
-		}, order));
+		}, order, unassigned);
+		Assert.Equal(2, cheques.Count);
+		Assert.Contains("PurchaseAddItem(Tea, 1, 10, , )", cheques[1]);
+		List<string> cheque = cheques[0];
 		Assert.Equal(new[]
 		{
 			"PurchaseOpen(100, Anna)",
@@ -145,16 +151,19 @@ public class JobTests
 		deleted.Id = closed.Id;
 		Item wine = Pos.Item("Wine", 1, 300);
 		wine.Deleted = true;
+		// An item is refunded at its result sum with its modifiers that stand.
 		Item soup = Pos.Item("Soup", 2, 60, "Kitchen");
-		soup.ResultSum = 100;
-		Order neverCached = Pos.Order(OrderStatus.Deleted, 100, soup, wine);
+		soup.ResultSum = 90;
+		soup.Modifiers.Add(new Modifier { Product = "Cream", Amount = 1, ResultSum = 20 });
+		soup.Modifiers.Add(new Modifier { Product = "Bread", Amount = 1, ResultSum = 5, Deleted = true });
+		Order neverCached = Pos.Order(OrderStatus.Deleted, 110, soup, wine);
 		List<List<string>> cheques = Pos.Run(new Host(), null, null, closed, deleted, closed, neverCached);
 		Assert.Equal(new[] { "PurchaseOpen(10, Anna)", $"RefundOpen(10, {closed.Id})", "PurchaseOpen(10, Anna)" }, cheques.Take(3).Select(cheque => cheque[0]));
 		Assert.Equal(new[]
 		{
-			$"RefundOpen(100, {neverCached.Id})",
+			$"RefundOpen(110, {neverCached.Id})",
 			"SetCashier(Anna)",
-			"RefundAddItem(Soup, 2, 120, Kitchen)",
+			"RefundAddItem(Soup, 2, 110, Kitchen)",
 			"RefundClose()"
 		}, cheques[3]);
 	}
@@ -164,8 +173,8 @@ public class JobTests
 	{
 		string folder = Pos.NewFolder();
 		Order unfinished = Pos.Order(OrderStatus.Closed, 10, Pos.Item("Tea", 1, 10));
-		// With waiters as sellers, an order without a waiter fails after its marker is written.
-		Assert.Empty(Pos.Run(new Host(), folder, config => config.WaitersAreSellers = 1, unfinished));
+		// Under a host that gives no terminals group, a purchase fails after its marker is written.
+		Assert.Empty(Pos.Run(new Host { TerminalsGroup = null }, folder, null, unfinished));
 		unfinished.Waiter = "Boris";
 		Order purchase = Pos.Order(OrderStatus.Closed, 20, Pos.Item("Tea", 2, 10));
 		purchase.Waiter = "Boris";

@@ -36,7 +36,6 @@ internal static class Pos
 		Product = product,
 		Category = category,
 		Amount = amount,
-		Price = price,
 		ResultSum = amount * price
 	};
 

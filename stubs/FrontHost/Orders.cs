@@ -85,9 +85,6 @@ public class Item : Line, IOrderProductItem
 	[XmlAttribute]
 	public string Category, Guest;
 
-	[XmlAttribute]
-	public decimal Price { get; set; }
-
 	[XmlElement("Modifier")]
 	public List<Modifier> Modifiers = new List<Modifier>();
 

@@ -52,8 +52,6 @@ public interface IOrderProductItem : IOrderItem
 
 	decimal Amount { get; }
 
-	decimal Price { get; }
-
 	decimal ResultSum { get; }
 
 	bool Deleted { get; }
