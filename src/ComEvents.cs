@@ -12,21 +12,21 @@ namespace Mirilor.IIKO.Plugin
 	{
 		public static void RegisterPurchase(IOrder order)
 		{
-			dynamic obj = Activator.CreateInstance(Type.GetTypeFromProgID("Mirilor.ChequeApi", true));
+			dynamic chequeApi = Activator.CreateInstance(Type.GetTypeFromProgID("Mirilor.ChequeApi", true));
 			try
 			{
 				OrdersTransactionManager.StartTransaction(order, OrdersTransactionManager.OperationTypes.Purchase);
-				double num = Convert.ToDouble(order.ResultSum);
+				double amount = Convert.ToDouble(order.ResultSum);
 				var payments = order.Payments;
-				double num2 = 0.0;
+				double discountPaymentShare = 0.0;
 				var terminalsGroup = PluginContext.Operations.GetHostTerminalsGroup();
 				bool hasDiscounts = false;
-				bool flag2 = false;
-				string text = "";
-				string text2 = "";
-				string name = order.Cashier?.Name;
-				double num3 = Convert.ToDouble(order.FullSum - order.ResultSum);
-				PluginContext.Log.Info("RegisterPurchase Amount: " + num + ", discount: " + num3 + ", cashierName: " + name + ", strange discount: " + num2);
+				bool hasDiscountPayment = false;
+				string discountPaymentName = "";
+				string discountPaymentSum = "";
+				string cashierName = order.Cashier?.Name;
+				double discount = Convert.ToDouble(order.FullSum - order.ResultSum);
+				PluginContext.Log.Info("RegisterPurchase Amount: " + amount + ", discount: " + discount + ", cashierName: " + cashierName + ", strange discount: " + discountPaymentShare);
 				List<string> discountPaymentNames = MirilorPluginConfig.Instance.DiscountPaymentNames;
 				if (Convert.ToDouble(order.ResultSum) > 0.0)
 				{
@@ -35,20 +35,20 @@ namespace Mirilor.IIKO.Plugin
 						PluginContext.Log.Info("Found payment: " + ((paymentItem.Type != null) ? paymentItem.Type.Name : "null") + ", amount: " + Convert.ToDouble(paymentItem.Sum));
 						if (paymentItem.Type != null)
 						{
-							string text3 = MirilorPluginConfig.Instance.DiscountPaymentFilter;
-							if (string.IsNullOrEmpty(text3))
+							string discountPaymentFilter = MirilorPluginConfig.Instance.DiscountPaymentFilter;
+							if (string.IsNullOrEmpty(discountPaymentFilter))
 							{
-								text3 = "опбв";
+								discountPaymentFilter = "опбв";
 							}
-							string name2 = paymentItem.Type.Name;
-							if (ComEvents.PreInitedDiscounts.Contains(name2) || (discountPaymentNames != null && discountPaymentNames.Contains(name2)) || (name2 != null && name2.ToLower().Contains(text3.ToLower())))
+							string paymentTypeName = paymentItem.Type.Name;
+							if (ComEvents.PreInitedDiscounts.Contains(paymentTypeName) || (discountPaymentNames != null && discountPaymentNames.Contains(paymentTypeName)) || (paymentTypeName != null && paymentTypeName.ToLower().Contains(discountPaymentFilter.ToLower())))
 							{
-								num2 += Convert.ToDouble(paymentItem.Sum / order.ResultSum);
-								num -= Convert.ToDouble(paymentItem.Sum);
+								discountPaymentShare += Convert.ToDouble(paymentItem.Sum / order.ResultSum);
+								amount -= Convert.ToDouble(paymentItem.Sum);
 								hasDiscounts = true;
-								flag2 = true;
-								text = name2;
-								text2 = Convert.ToString(paymentItem.Sum, CultureInfo.InvariantCulture);
+								hasDiscountPayment = true;
+								discountPaymentName = paymentTypeName;
+								discountPaymentSum = Convert.ToString(paymentItem.Sum, CultureInfo.InvariantCulture);
 							}
 						}
 					}
@@ -61,39 +61,39 @@ namespace Mirilor.IIKO.Plugin
 						}
 					}
 				}
-				obj.PurchaseOpen(num, name);
-				obj.PurchaseAddAttr("terminal", terminalsGroup.Name);
+				chequeApi.PurchaseOpen(amount, cashierName);
+				chequeApi.PurchaseAddAttr("terminal", terminalsGroup.Name);
 				if (hasDiscounts)
 				{
-					obj.PurchaseAddAttr("withcard", "1");
-					if (flag2)
+					chequeApi.PurchaseAddAttr("withcard", "1");
+					if (hasDiscountPayment)
 					{
-						obj.PurchaseAddAttr(text, text2);
+						chequeApi.PurchaseAddAttr(discountPaymentName, discountPaymentSum);
 					}
 				}
 				foreach (var orderProductItem in order.Items.OfType<IOrderProductItem>())
 				{
-					var enumerable2 = orderProductItem.AssignedModifiers;
-					string name3 = orderProductItem.Product.Name;
-					double num4 = Convert.ToDouble(orderProductItem.Amount);
-					double num5 = Convert.ToDouble(orderProductItem.ResultSum);
-					string text4 = GenerateCategory(orderProductItem);
-					string name4 = (MirilorPluginConfig.Instance.WaitersAreSellers == 1) ? order.Waiter?.Name : "";
-					if (enumerable2.Count > 0)
+					var modifiers = orderProductItem.AssignedModifiers;
+					string productName = orderProductItem.Product.Name;
+					double count = Convert.ToDouble(orderProductItem.Amount);
+					double sum = Convert.ToDouble(orderProductItem.ResultSum);
+					string category = GenerateCategory(orderProductItem);
+					string sellerName = (MirilorPluginConfig.Instance.WaitersAreSellers == 1) ? order.Waiter?.Name : "";
+					if (modifiers.Count > 0)
 					{
-						PluginContext.Log.Info("Total before modifiers: " + num5);
-						foreach (var orderModifierItem in enumerable2)
+						PluginContext.Log.Info("Total before modifiers: " + sum);
+						foreach (var orderModifierItem in modifiers)
 						{
-							double num6 = Convert.ToDouble(orderModifierItem.Cost);
-							double num7 = Convert.ToDouble(orderModifierItem.Amount);
-							double num8 = Convert.ToDouble(orderModifierItem.ResultSum);
+							double cost = Convert.ToDouble(orderModifierItem.Cost);
+							double modifierAmount = Convert.ToDouble(orderModifierItem.Amount);
+							double modifierSum = Convert.ToDouble(orderModifierItem.ResultSum);
 							bool deleted = orderModifierItem.Deleted;
 							if (!deleted)
 							{
-								num5 += num8;
+								sum += modifierSum;
 								if (!orderProductItem.Deleted && MirilorPluginConfig.Instance.IncludeModifiers == 1)
 								{
-									obj.PurchaseAddItem(orderModifierItem.Product.Name, num7, 0, text4, name4);
+									chequeApi.PurchaseAddItem(orderModifierItem.Product.Name, modifierAmount, 0, category, sellerName);
 								}
 							}
 							PluginContext.Log.Info(string.Concat(new object[]
@@ -101,48 +101,48 @@ namespace Mirilor.IIKO.Plugin
 								"Found modifier with id ",
 								orderModifierItem.Id,
 								", cost: ",
-								num6,
+								cost,
 								", amount: ",
-								num7,
+								modifierAmount,
 								", deleted: ",
 								deleted,
 								", resultsum: ",
-								num8,
+								modifierSum,
 								", new total: ",
-								num5
+								sum
 							}));
 						}
 					}
-					if (Math.Abs(num2) > 0.001)
+					if (Math.Abs(discountPaymentShare) > 0.001)
 					{
-						num5 -= num5 * num2;
+						sum -= sum * discountPaymentShare;
 					}
 					PluginContext.Log.Info(string.Concat(new object[]
 					{
 						"RegisterPurchase Name: ",
-						name3,
+						productName,
 						", count: ",
-						num4,
+						count,
 						", ",
-						num5,
+						sum,
 						", category: ",
-						text4,
+						category,
 						", deleted: ",
 						orderProductItem.Deleted
 					}));
 					if (!orderProductItem.Deleted)
 					{
-						obj.PurchaseAddItem(name3, num4, num5, text4, name4);
+						chequeApi.PurchaseAddItem(productName, count, sum, category, sellerName);
 					}
 				}
-				obj.PurchaseAddAttr("discount", num3.ToString(CultureInfo.InvariantCulture));
+				chequeApi.PurchaseAddAttr("discount", discount.ToString(CultureInfo.InvariantCulture));
 				var orderTypes = MirilorPluginConfig.Instance.DeliveryTypeNames;
 				if (orderTypes != null)
 				{
 					PluginContext.Log.Info("Checking for order.Type: " + ((order.OrderType != null) ? order.OrderType.Name : "null"));
 					if (order.OrderType != null && order.OrderType.Name != null && orderTypes.Contains(order.OrderType.Name))
 					{
-						obj.PurchaseAddAttr("delivery", "1");
+						chequeApi.PurchaseAddAttr("delivery", "1");
 					}
 				}
 				PluginContext.Log.Info("Customers count: " + order.CustomerIds.Count);
@@ -152,11 +152,11 @@ namespace Mirilor.IIKO.Plugin
 					if (client != null && client.CardNumber != null && client.CardNumber.Length > 0)
 					{
 						PluginContext.Log.Info("iikoCard client found:" + id);
-						obj.PurchaseAddAttr("withcard", "1");
+						chequeApi.PurchaseAddAttr("withcard", "1");
 						break;
 					}
 				}
-				obj.PurchaseClose(order.Id.ToString());
+				chequeApi.PurchaseClose(order.Id.ToString());
 				OrdersTransactionManager.FinishTransaction(order, OrdersTransactionManager.OperationTypes.Purchase);
 			}
 			catch (Exception e)
@@ -174,37 +174,37 @@ namespace Mirilor.IIKO.Plugin
 			{
 				OrdersTransactionManager.StartTransaction(order, OrdersTransactionManager.OperationTypes.Return);
 				var items = order.Items;
-				double num = Convert.ToDouble(order.ResultSum);
-				string name = order.Cashier?.Name;
-				PluginContext.Log.Info("RefundPurchase Amount: " + num + ", cashierName: " + name);
-				dynamic obj = Activator.CreateInstance(Type.GetTypeFromProgID("Mirilor.ChequeApi", true));
-				obj.RefundOpen(num, order.Id.ToString());
-				obj.SetCashier(name);
+				double amount = Convert.ToDouble(order.ResultSum);
+				string cashierName = order.Cashier?.Name;
+				PluginContext.Log.Info("RefundPurchase Amount: " + amount + ", cashierName: " + cashierName);
+				dynamic chequeApi = Activator.CreateInstance(Type.GetTypeFromProgID("Mirilor.ChequeApi", true));
+				chequeApi.RefundOpen(amount, order.Id.ToString());
+				chequeApi.SetCashier(cashierName);
 				foreach (var orderProductItem in items.OfType<IOrderProductItem>())
 				{
-					string name2 = orderProductItem.Product.Name;
-					double num2 = Convert.ToDouble(orderProductItem.Amount);
-					double num3 = Convert.ToDouble(orderProductItem.ResultSum + orderProductItem.AssignedModifiers.Where(modifier => !modifier.Deleted).Sum(modifier => modifier.ResultSum));
-					string text = GenerateCategory(orderProductItem);
+					string productName = orderProductItem.Product.Name;
+					double count = Convert.ToDouble(orderProductItem.Amount);
+					double sum = Convert.ToDouble(orderProductItem.ResultSum + orderProductItem.AssignedModifiers.Where(modifier => !modifier.Deleted).Sum(modifier => modifier.ResultSum));
+					string category = GenerateCategory(orderProductItem);
 					PluginContext.Log.Info(string.Concat(new object[]
 					{
 						"RefundPurchase Name: ",
-						name2,
+						productName,
 						", count: ",
-						num2,
+						count,
 						", ",
-						num3,
+						sum,
 						", category: ",
-						text,
+						category,
 						",deleted: ",
 						orderProductItem.Deleted
 					}));
 					if (!orderProductItem.Deleted)
 					{
-						obj.RefundAddItem(name2, num2, num3, text);
+						chequeApi.RefundAddItem(productName, count, sum, category);
 					}
 				}
-				obj.RefundClose();
+				chequeApi.RefundClose();
 				OrdersTransactionManager.FinishTransaction(order, OrdersTransactionManager.OperationTypes.Return);
 			}
 			catch (Exception e)
@@ -218,21 +218,21 @@ namespace Mirilor.IIKO.Plugin
 
 		private static string GenerateCategory(IOrderProductItem item)
 		{
-			string name = item.Product.Category?.Name;
-			string text = item.Guest?.Name;
-			if (name != null && text != null)
+			string categoryName = item.Product.Category?.Name;
+			string guestName = item.Guest?.Name;
+			if (categoryName != null && guestName != null)
 			{
-				return name + "&&" + text;
+				return categoryName + "&&" + guestName;
 			}
-			if (name != null && text == null)
+			if (categoryName != null && guestName == null)
 			{
-				return name;
+				return categoryName;
 			}
-			if (name == null && text != null)
+			if (categoryName == null && guestName != null)
 			{
-				return text;
+				return guestName;
 			}
-			if (name == null && text == null)
+			if (categoryName == null && guestName == null)
 			{
 				return null;
 			}
