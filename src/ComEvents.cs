@@ -8,7 +8,7 @@ using Resto.Front.Api.Data.Orders;
 
 namespace Mirilor.IIKO.Plugin
 {
-	internal static  class ComEvents
+	internal static class ComEvents
 	{
 		public static void RegisterPurchase(IOrder order)
 		{
@@ -17,7 +17,6 @@ namespace Mirilor.IIKO.Plugin
 			{
 				OrdersTransactionManager.StartTransaction(order, OrdersTransactionManager.OperationTypes.Purchase);
 				double amount = Convert.ToDouble(order.ResultSum);
-				var payments = order.Payments;
 				double discountPaymentShare = 0.0;
 				var terminalsGroup = PluginContext.Operations.GetHostTerminalsGroup();
 				bool hasDiscounts = false;
@@ -30,7 +29,7 @@ namespace Mirilor.IIKO.Plugin
 				List<string> discountPaymentNames = MirilorPluginConfig.Instance.DiscountPaymentNames;
 				if (Convert.ToDouble(order.ResultSum) > 0.0)
 				{
-					foreach (var paymentItem in payments)
+					foreach (var paymentItem in order.Payments)
 					{
 						PluginContext.Log.Info("Found payment: " + ((paymentItem.Type != null) ? paymentItem.Type.Name : "null") + ", amount: " + Convert.ToDouble(paymentItem.Sum));
 						if (paymentItem.Type != null)
@@ -41,7 +40,7 @@ namespace Mirilor.IIKO.Plugin
 								discountPaymentFilter = "опбв";
 							}
 							string paymentTypeName = paymentItem.Type.Name;
-							if (ComEvents.PreInitedDiscounts.Contains(paymentTypeName) || (discountPaymentNames != null && discountPaymentNames.Contains(paymentTypeName)) || (paymentTypeName != null && paymentTypeName.ToLower().Contains(discountPaymentFilter.ToLower())))
+							if (PreInitedDiscounts.Contains(paymentTypeName) || (discountPaymentNames != null && discountPaymentNames.Contains(paymentTypeName)) || (paymentTypeName != null && paymentTypeName.ToLower().Contains(discountPaymentFilter.ToLower())))
 							{
 								discountPaymentShare += Convert.ToDouble(paymentItem.Sum / order.ResultSum);
 								amount -= Convert.ToDouble(paymentItem.Sum);
@@ -96,8 +95,7 @@ namespace Mirilor.IIKO.Plugin
 									chequeApi.PurchaseAddItem(orderModifierItem.Product.Name, modifierAmount, 0, category, sellerName);
 								}
 							}
-							PluginContext.Log.Info(string.Concat(new object[]
-							{
+							PluginContext.Log.Info(string.Concat(
 								"Found modifier with id ",
 								orderModifierItem.Id,
 								", cost: ",
@@ -109,16 +107,14 @@ namespace Mirilor.IIKO.Plugin
 								", resultsum: ",
 								modifierSum,
 								", new total: ",
-								sum
-							}));
+								sum));
 						}
 					}
 					if (Math.Abs(discountPaymentShare) > 0.001)
 					{
 						sum -= sum * discountPaymentShare;
 					}
-					PluginContext.Log.Info(string.Concat(new object[]
-					{
+					PluginContext.Log.Info(string.Concat(
 						"RegisterPurchase Name: ",
 						productName,
 						", count: ",
@@ -128,8 +124,7 @@ namespace Mirilor.IIKO.Plugin
 						", category: ",
 						category,
 						", deleted: ",
-						orderProductItem.Deleted
-					}));
+						orderProductItem.Deleted));
 					if (!orderProductItem.Deleted)
 					{
 						chequeApi.PurchaseAddItem(productName, count, sum, category, sellerName);
@@ -161,10 +156,7 @@ namespace Mirilor.IIKO.Plugin
 			}
 			catch (Exception e)
 			{
-				PluginContext.Log.WarnFormat("RegisterPurchase exception: {0}", new object[]
-				{
-					e
-				});
+				PluginContext.Log.WarnFormat("RegisterPurchase exception: {0}", e);
 			}
 		}
 
@@ -173,21 +165,19 @@ namespace Mirilor.IIKO.Plugin
 			try
 			{
 				OrdersTransactionManager.StartTransaction(order, OrdersTransactionManager.OperationTypes.Return);
-				var items = order.Items;
 				double amount = Convert.ToDouble(order.ResultSum);
 				string cashierName = order.Cashier?.Name;
 				PluginContext.Log.Info("RefundPurchase Amount: " + amount + ", cashierName: " + cashierName);
 				dynamic chequeApi = Activator.CreateInstance(Type.GetTypeFromProgID("Mirilor.ChequeApi", true));
 				chequeApi.RefundOpen(amount, order.Id.ToString());
 				chequeApi.SetCashier(cashierName);
-				foreach (var orderProductItem in items.OfType<IOrderProductItem>())
+				foreach (var orderProductItem in order.Items.OfType<IOrderProductItem>())
 				{
 					string productName = orderProductItem.Product.Name;
 					double count = Convert.ToDouble(orderProductItem.Amount);
 					double sum = Convert.ToDouble(orderProductItem.ResultSum + orderProductItem.AssignedModifiers.Where(modifier => !modifier.Deleted).Sum(modifier => modifier.ResultSum));
 					string category = GenerateCategory(orderProductItem);
-					PluginContext.Log.Info(string.Concat(new object[]
-					{
+					PluginContext.Log.Info(string.Concat(
 						"RefundPurchase Name: ",
 						productName,
 						", count: ",
@@ -197,8 +187,7 @@ namespace Mirilor.IIKO.Plugin
 						", category: ",
 						category,
 						",deleted: ",
-						orderProductItem.Deleted
-					}));
+						orderProductItem.Deleted));
 					if (!orderProductItem.Deleted)
 					{
 						chequeApi.RefundAddItem(productName, count, sum, category);
@@ -209,10 +198,7 @@ namespace Mirilor.IIKO.Plugin
 			}
 			catch (Exception e)
 			{
-				PluginContext.Log.WarnFormat("RefundPurchase exception: {0}", new object[]
-				{
-					e
-				});
+				PluginContext.Log.WarnFormat("RefundPurchase exception: {0}", e);
 			}
 		}
 
@@ -231,10 +217,6 @@ namespace Mirilor.IIKO.Plugin
 			if (categoryName == null && guestName != null)
 			{
 				return guestName;
-			}
-			if (categoryName == null && guestName == null)
-			{
-				return null;
 			}
 			return null;
 		}
