@@ -5,7 +5,6 @@
  * notifications send one purchase.
  */
 using System;
-using Mirilor.IIKO.Plugin;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Orders;
@@ -17,7 +16,7 @@ internal sealed class OrderChangedEvent : IDisposable
 
 	internal OrderChangedEvent()
 	{
-		this._subscription = PluginContext.Notifications.OrderChanged.Subscribe(this.OrderChangedEvt);
+		_subscription = PluginContext.Notifications.OrderChanged.Subscribe(OrderChangedEvt);
 	}
 
 	private void OrderChangedEvt(EntityChangedEventArgs<IOrder> data)
@@ -30,13 +29,7 @@ internal sealed class OrderChangedEvent : IDisposable
 		}
 		try
 		{
-			ILog log = PluginContext.Log;
-			object obj = "Order Changed event: ";
-			object value = entity.Id;
-			int items = entity.Items.Count;
-			decimal resultSum = entity.ResultSum;
-			DateTime? closeTime = entity.CloseTime;
-			log.Info(string.Concat(obj, value, ", status: ", entity.Status, ", items: ", items, ", amount: ", resultSum, ", close time: ", closeTime, ", fiscal number ", entity.FiscalChequeNumbers));
+			PluginContext.Log.Info(string.Concat("Order Changed event: ", entity.Id, ", status: ", entity.Status, ", items: ", entity.Items.Count, ", amount: ", entity.ResultSum, ", close time: ", entity.CloseTime, ", fiscal number ", entity.FiscalChequeNumbers));
 			if (entity.Status == OrderStatus.Deleted)
 			{
 				// A refund is sent whether or not the order was in the cache.
@@ -54,15 +47,15 @@ internal sealed class OrderChangedEvent : IDisposable
 				ComEvents.RegisterPurchase(entity);
 			}
 		}
-		catch (Exception arg)
+		catch (Exception ex)
 		{
 			// Any failure is logged and kept inside the handler.
-			PluginContext.Log.Info($"Exception in OrderChangedEvt: {arg.Message} for order {entity.Id} with status {entity.Status}");
+			PluginContext.Log.Info($"Exception in OrderChangedEvt: {ex.Message} for order {entity.Id} with status {entity.Status}");
 		}
 	}
 
 	public void Dispose()
 	{
-		this._subscription.Dispose();
+		_subscription.Dispose();
 	}
 }
