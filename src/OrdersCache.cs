@@ -22,9 +22,9 @@ internal static class OrdersCache
 		{
 			IReadOnlyList<IOrder> orders = PluginContext.Operations.GetOrders(false, false);
 			DateTime now = DateTime.Now;
-			foreach (IOrder item in orders)
+			foreach (IOrder order in orders)
 			{
-				Add(now, item);
+				Add(now, order);
 			}
 			PluginContext.Log.Info("Cache loaded, cheques in cache: " + _guids.Count);
 		}
@@ -39,21 +39,21 @@ internal static class OrdersCache
 		try
 		{
 			DateTime now = DateTime.Now;
-			List<string> list = new List<string>();
-			foreach (KeyValuePair<string, DateTime> guid in _guids)
+			List<string> expired = new List<string>();
+			foreach (KeyValuePair<string, DateTime> entry in _guids)
 			{
 				// TimeSpan.Days is truncated, so an entry 2 days and 23 hours old gives 2 and is
 				// kept; it is removed once it reaches 3 days.
-				if ((now - guid.Value).Days > 2)
+				if ((now - entry.Value).Days > 2)
 				{
-					list.Add(guid.Key);
+					expired.Add(entry.Key);
 				}
 			}
-			foreach (string item in list)
+			foreach (string id in expired)
 			{
-				_guids.Remove(item);
+				_guids.Remove(id);
 			}
-			PluginContext.Log.Info("Expires cheques clear: " + list.Count);
+			PluginContext.Log.Info("Expires cheques clear: " + expired.Count);
 		}
 		catch (Exception ex)
 		{
@@ -92,10 +92,10 @@ internal static class OrdersCache
 
 	public static bool Remove(IOrder order)
 	{
-		string text = order.Id.ToString();
-		PluginContext.Log.Info("Removing order with " + text + " in cache with size " + _guids.Count);
+		string id = order.Id.ToString();
+		PluginContext.Log.Info("Removing order with " + id + " in cache with size " + _guids.Count);
 		// Returns false when the id is absent.
-		return _guids.ContainsKey(text) && _guids.Remove(text);
+		return _guids.ContainsKey(id) && _guids.Remove(id);
 	}
 
 	public static void Add(IOrder order)
@@ -103,8 +103,8 @@ internal static class OrdersCache
 		ClearExpired();
 		try
 		{
-			bool flag = Add(DateTime.Now, order);
-			PluginContext.Log.Info($"Cache item added: {order.Id}, result: {flag}");
+			bool added = Add(DateTime.Now, order);
+			PluginContext.Log.Info($"Cache item added: {order.Id}, result: {added}");
 		}
 		catch (Exception ex)
 		{
