@@ -68,36 +68,36 @@ internal static class OrdersTransactionManager
 		try
 		{
 			string fileName = Path.GetFileName(filePath);
-			string[] array = fileName.Split('_');
+			string[] parts = fileName.Split('_');
 			// Expected parts: prefix, type code, order id.
-			if (array.Length != 3)
+			if (parts.Length != 3)
 			{
 				PluginContext.Log.Info("Skipped file: " + fileName + ", wrong splitted size");
 				return;
 			}
-			string name = array[1];
-			string guid = array[2];
-			PluginContext.Log.Info("Found incomplete transaction: " + name + " - " + guid);
-			OperationTypes operationType = NameToOperationType(name);
+			string typeCode = parts[1];
+			string id = parts[2];
+			PluginContext.Log.Info("Found incomplete transaction: " + typeCode + " - " + id);
+			OperationTypes operationType = NameToOperationType(typeCode);
 			// A malformed id throws here; the error is logged and the marker is left in place for
 			// the next start.
-			Guid guid2 = new Guid(guid);
-			IOrder orderOrNull = PluginContext.Operations.TryGetOrderById(guid2);
+			Guid orderId = new Guid(id);
+			IOrder orderOrNull = PluginContext.Operations.TryGetOrderById(orderId);
 			// When the order is not found, or the type is Unknown, the marker is still deleted
 			// without any action.
 			if (orderOrNull == null)
 			{
-				PluginContext.Log.Info("Order not found: " + guid2);
+				PluginContext.Log.Info("Order not found: " + orderId);
 			}
 			else if (operationType == OperationTypes.Purchase)
 			{
 				ComEvents.RegisterPurchase(orderOrNull);
-				PluginContext.Log.Info("Incomplete purchase transaction completed: " + guid2);
+				PluginContext.Log.Info("Incomplete purchase transaction completed: " + orderId);
 			}
 			else if (operationType == OperationTypes.Return)
 			{
 				ComEvents.RefundPurchase(orderOrNull);
-				PluginContext.Log.Info("Incomplete refund transaction completed: " + guid2);
+				PluginContext.Log.Info("Incomplete refund transaction completed: " + orderId);
 			}
 			File.Delete(filePath);
 		}
@@ -151,8 +151,8 @@ internal static class OrdersTransactionManager
 
 	private static string GetFilePath(IOrder order, OperationTypes type)
 	{
-		string arg = order.Id.ToString("N");
-		string fileName = string.Format(FILE_NAME_PATTERN, OperationTypeToName(type), arg);
+		string orderId = order.Id.ToString("N");
+		string fileName = string.Format(FILE_NAME_PATTERN, OperationTypeToName(type), orderId);
 		return Path.Combine(_pathToStorageDir, fileName);
 	}
 
