@@ -27,7 +27,7 @@ public class MirilorPluginConfig
 	/// <summary>
 	/// Путь к файлу конфигурации
 	/// </summary>
-	private static string FilePath => Path.GetFullPath(Path.Combine(_pathToConfigDir, "MirilorPlugin.front.config.xml"));
+	private static string FilePath => Path.GetFullPath(Path.Combine(_pathToConfigDir, ConfigFileName));
 
 	/// <summary>
 	/// Включен ли плагин
@@ -78,9 +78,9 @@ public class MirilorPluginConfig
 		{
 			// FileMode.Open throws when the file is missing, and that leads to the defaults below.
 			PluginContext.Log.InfoFormat("Loading Mirilor config from {0}", FilePath);
-			using FileStream reader = new FileStream(FilePath, FileMode.Open);
-			using StreamReader stream = new StreamReader(reader);
-			return (MirilorPluginConfig)new XmlSerializer(typeof(MirilorPluginConfig)).Deserialize(stream);
+			using FileStream stream = new FileStream(FilePath, FileMode.Open);
+			using StreamReader reader = new StreamReader(stream);
+			return (MirilorPluginConfig)new XmlSerializer(typeof(MirilorPluginConfig)).Deserialize(reader);
 		}
 		catch (Exception ex)
 		{
